@@ -1,0 +1,8 @@
+/*
+ * Names the kinds of permission; the one defined value covers building a tile.
+ */
+using UnityEngine;
+
+public enum PermissionType {
+	BuildTile,
+}
