@@ -124,7 +124,7 @@ public class VillageController : Interacable
 
     public void BuyUnit(Unit unit)
     {
-        GameManager.instance.SpawnUnit(unit, GameManager.instance.ToVector2Int(transform.position));
+        GameManager.instance.SpawnUnit(unit, GameManager.instance.ToVector2Int(transform.position), false);
         SubtractCost(unit.stats.cost);
     }
 

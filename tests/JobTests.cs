@@ -1,0 +1,7 @@
+using Xunit;
+
+public class JobTests
+{
+    [Fact]
+    public void Placeholder() { Assert.True(true); }
+}
