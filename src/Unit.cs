@@ -36,6 +36,7 @@ public abstract class Unit : Interacable
     {
         GameManager.instance.map.DeleteHighlights();
         player.RemoveInteractable(this);
+        GameManager.instance.OnStartTurn -= StartTurn;
     }
 
     private void FixedUpdate()
