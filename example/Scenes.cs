@@ -38,7 +38,7 @@ public static class Scenes
         Button("Exit", canvas.transform, menu, "Exit");
     }
 
-    static void GameScene()
+    public static void GameScene()
     {
         Transform prefabs = New("Prefabs", null).transform;
         prefabs.gameObject.SetActive(false);
