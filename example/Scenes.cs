@@ -117,26 +117,25 @@ public static class Scenes
     static Biom[] Bioms(Transform prefabs)
     {
         Mesh ground = Box(1, 0.2f, 1, -0.2f);
-        Tile village = NewTile("Village Square", Model("Village Square Tile", prefabs, ground, Vector3.zero, false), true, 0);
+        Tile Plain(string name, bool standable, int prop, int coins = 0) => NewTile(name, Model(name + " Tile", prefabs, ground, Vector3.zero, false), standable, prop, coins);
 
-        GameObject millModel = Model("Mill Tile", prefabs, ground, Vector3.zero, false);
-        Model("Sails", millModel.transform, Box(0.6f, 0.6f, 0.05f, 0.3f), Vector3.zero, false).AddComponent<Rotate>().rpm = 10;
-        Tile mill = NewTile("Mill", millModel, true, 0, 3);
-        Tile mine = NewTile("Mine", Model("Mine Tile", prefabs, ground, Vector3.zero, false), true, 0, 3);
+        Tile village = Plain("Village Square", true, 0);
+        Tile mill = Plain("Mill", true, 0, 3);
+        Model("Sails", mill.tilePrefab.transform, Box(0.6f, 0.6f, 0.05f, 0.3f), Vector3.zero, false).AddComponent<Rotate>().rpm = 10;
+        Tile mine = Plain("Mine", true, 0, 3);
         foreach (Tile t in new[] { mill, mine })
         {
             t.productionCost = t == mill ? 2 : 3;
             t.requiredTechnology = t == mill ? "Milling" : "Mining";
             t.inMapGeneration = false;
         }
-        Tile wheat = Resource(NewTile("Wheat", Model("Wheat Tile", prefabs, ground, Vector3.zero, false), true, 0, 1), 5, 3, mill);
-        Tile iron = Resource(NewTile("Iron", Model("Iron Tile", prefabs, ground, Vector3.zero, false), true, 0, 1), 4, 3, mine);
-
-        GameObject waterModel = Model("Water Tile", prefabs, ground, Vector3.zero, false);
-        WaterSurface water = waterModel.AddComponent<WaterSurface>();
-        water.power = 0.05f;
-        water.scale = 0.5f;
-        Tile beach = NewTile("Beach", Model("Beach Tile", prefabs, ground, Vector3.zero, false), true, 0);
+        Tile wheat = Resource(Plain("Wheat", true, 0, 1), 5, 3, mill);
+        Tile iron = Resource(Plain("Iron", true, 0, 1), 4, 3, mine);
+        Tile water = Plain("Water", false, 1);
+        WaterSurface surface = water.tilePrefab.AddComponent<WaterSurface>();
+        surface.power = 0.05f;
+        surface.scale = 0.5f;
+        Tile beach = Plain("Beach", true, 0);
 
         Village villageAsset = ScriptableObject.CreateInstance<Village>();
         villageAsset.name = "Village";
@@ -144,11 +143,9 @@ public static class Scenes
         villageAsset.groundTile = village;
         return new[]
         {
-            NewBiom("Grassland", 3, villageAsset, null, NewTile("Grass", Model("Grass Tile", prefabs, ground, Vector3.zero, false), true, 6),
-                NewTile("Forest", Model("Forest Tile", prefabs, ground, Vector3.zero, false), true, 3, 1), wheat, mill, village),
-            NewBiom("Mountains", 2, villageAsset, null, NewTile("Hills", Model("Hills Tile", prefabs, ground, Vector3.zero, false), true, 5, 1),
-                NewTile("Rock", Model("Rock Tile", prefabs, ground, Vector3.zero, false), false, 2), iron, mine),
-            NewBiom("Ocean", 2, null, beach, NewTile("Water", waterModel, false, 1), beach),
+            NewBiom("Grassland", 3, villageAsset, null, Plain("Grass", true, 6), Plain("Forest", true, 3, 1), wheat, mill, village),
+            NewBiom("Mountains", 2, villageAsset, null, Plain("Hills", true, 5, 1), Plain("Rock", false, 2), iron, mine),
+            NewBiom("Ocean", 2, null, beach, water, beach),
         };
     }
 

@@ -134,25 +134,15 @@ namespace UnityEngine
         public string menuName { get; set; }
     }
 
-    public enum LogType { Warning, Exception }
-
+    // What the game logs is printed.
     public static class Debug
     {
-        public static void LogWarning(object message) => Application.Log(message.ToString(), "", LogType.Warning);
-        internal static void LogException(Exception e) => Application.Log(e.GetType().Name + ": " + e.Message, e.StackTrace, LogType.Exception);
+        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
+        internal static void LogException(Exception e) => Console.WriteLine(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
     }
 
     public static class Application
     {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        public static event LogCallback logMessageReceived;
-
         public static void Quit() => Engine.quit = true;
-
-        internal static void Log(string condition, string stackTrace, LogType type)
-        {
-            Console.WriteLine(type + ": " + condition + (stackTrace == "" ? "" : "\n" + stackTrace));
-            logMessageReceived?.Invoke(condition, stackTrace, type);
-        }
     }
 }

@@ -31,7 +31,7 @@ namespace UnityEngine
     // A perspective camera looking along its forward (z) axis; fieldOfView is vertical.
     public class Camera : Component
     {
-        public float fieldOfView = 60;
+        internal float fieldOfView = 60;
 
         public static Camera main => Engine.All<Camera>().FirstOrDefault(c => c.tag == "MainCamera");
 

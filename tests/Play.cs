@@ -15,22 +15,19 @@ using Xunit;
 
 static class Play
 {
-    public static readonly List<string> log = new List<string>();
     public static StringWriter output;
     static Host host;
 
-    static Play()
-    {
-        Application.logMessageReceived += (condition, stackTrace, type) => log.Add(condition);
-    }
+    // What the host and the game print.
+    public static string log => output.ToString();
 
     // The main menu, fresh.
     public static void Menu()
     {
         Engine.quit = false;
         Input.touchSupported = false;
-        log.Clear();
         output = new StringWriter();
+        System.Console.SetOut(output);
         host = new Host(output);
     }
 
