@@ -109,15 +109,16 @@ public class RuleTests
     }
 
     [Fact]
-    public void AResourceIsAffordableOnlyWhenResearchedAndPaidFor()
+    public void AResourceIsAffordableOnlyWhenResearchedAndPaidForAndOffersItsBuildOnlyInFocus()
     {
         New();
-        Run("click 2 5", "press Settle", "press Next Turn", "press Next Turn");
+        Run("click 2 5", "press Settle", "press Next Turn", "press Next Turn", "click 1 6", "click 2 5");
         TileHandler wheat = Tile(1, 6);
         Assert.False(wheat.IsAffordable());
         Run("press Research", "press Farming", "press Yes", "press Milling", "press Yes");
         Assert.True(wheat.IsAffordable());
         Assert.NotNull(wheat.InfoSign);
+        Assert.False(Game.GlobalUI.RecourceUI.activeSelf);
 
         VillageOf(Anna).SubtractCost(4);
         Run("wait 0.1");
