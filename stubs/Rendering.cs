@@ -14,7 +14,7 @@ namespace UnityEngine
 
     public struct Ray
     {
-        public Vector3 origin, direction;
+        internal Vector3 origin, direction;
 
         public Ray(Vector3 origin, Vector3 direction)
         {
