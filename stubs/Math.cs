@@ -86,7 +86,6 @@ namespace UnityEngine
 
         internal Quaternion(Num.Quaternion q) { x = q.X; y = q.Y; z = q.Z; w = q.W; }
         internal Num.Quaternion N => new Num.Quaternion(x, y, z, w);
-        internal static Quaternion identity => new Quaternion(System.Numerics.Quaternion.Identity);
 
         // z first, then x, then y, in degrees.
         public static Quaternion Euler(Vector3 e) => new Quaternion(System.Numerics.Quaternion.CreateFromYawPitchRoll(e.y * Mathf.Deg2Rad, e.x * Mathf.Deg2Rad, e.z * Mathf.Deg2Rad));
