@@ -104,6 +104,7 @@ public class CameraHandler : MonoBehaviour
             float tmp = transform.position.y;
             transform.Translate(change*KeySpeed, Space.Self);
             transform.position = new Vector3(transform.position.x, tmp, transform.position.z);
+            ClampToBounds();
         }
     }
 
@@ -351,16 +352,16 @@ public class CameraHandler : MonoBehaviour
                 else
                 {
                     // Runs the check once per village the player holds and breaks after framing,
-                    // so a player without villages never frames tiles.
+                    // so only tiles of the player's own villages are framed.
                     foreach (Interacable v in GameManager.instance.currentPlayer.Interactables)
                     {
                         if(v is VillageController)
                         { 
                             VillageController vil = (VillageController)v;
                             TileHandler tile = i.GetComponent<TileHandler>();
-                            if (tile.village != null)
+                            if (tile.village == vil)
                             {
-                                // Only a resource tile that belongs to a village gets a frame.
+                                // Only a resource tile that belongs to this village gets a frame.
                                 if (tile.tileInfo.IsRecource)
                                 {
                                     tile.SpawnTileFrame();
@@ -387,6 +388,8 @@ public class CameraHandler : MonoBehaviour
 
     bool IsMouseOverUI()
     {
+        if (Input.touchCount > 0)
+            return EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId);
         return EventSystem.current.IsPointerOverGameObject();
     }
 

@@ -43,6 +43,7 @@ public class MapController : MonoBehaviour
         tiles = new TileHandler[size.x, size.y];
         next = tiles.Clone() as TileHandler[,];
         totalTiles = size.x * size.y;
+        currentTiles = 0;
 
         //Spawn random tiles on the map
         for (int b = 0; b < Bioms.Length; b++)
@@ -147,13 +148,14 @@ public class MapController : MonoBehaviour
                 for (int i = 0; i < replaceCount; i++)
                 {
                     Vector2Int p;
+                    int tries = 0;
                     do
                     {
                         p = new Vector2Int(Random.Range(0, size.x), Random.Range(0, size.y));
                     }
-                    while (!KeepsDistance(p, positions, tileInfo.distance));
+                    while (!KeepsDistance(p, positions, tileInfo.distance) && ++tries < 1000);
 
-                    if (getBiom(p) == Bioms[b])
+                    if (tries < 1000 && getBiom(p) == Bioms[b])
                         positions.Add(p);
                 }
 
@@ -210,7 +212,7 @@ public class MapController : MonoBehaviour
                         }
 
                         if (found)
-                            positions.Add(GameManager.instance.ToVector2Int(tiles[x, y].transform.position));
+                            positions.Add(GameManager.instance.ToVector2Int(tiles[x, y].transform.localPosition));
                     }
                 }
             }
@@ -259,7 +261,7 @@ public class MapController : MonoBehaviour
 
     public Biom getBiom(TileHandler tile)
     {
-        Vector2Int pos = new Vector2Int((int)tile.transform.position.x, (int)tile.transform.position.z);
+        Vector2Int pos = new Vector2Int((int)tile.transform.localPosition.x, (int)tile.transform.localPosition.z);
         return getBiom(pos);
     }
 

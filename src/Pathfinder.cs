@@ -63,8 +63,10 @@ public class Pathfinder
 
         openList.Add(nodes[startPos.x, startPos.y]);
 
-        // Caps the search at 1000 expansions; past that the method returns null.
+        // Caps the search at 1000 expansions; past that, or once the open list is empty, the method
+        // returns null.
         for (int i = 0; i < 1000; i++) {
+            if (openList.Count == 0) return null;
             Node current = GetLowestF(openList);
             Close(current);
 
@@ -89,7 +91,7 @@ public class Pathfinder
                 Vector2Int check = current.pos + dir;
 
                 if(check.x >= 0 && check.x <= map.size.x - 1 && check.y >= 0 && check.y <= map.size.y - 1) {
-                    nodes[check.x, check.y] = new Node(check, map.TileStandable(check), current);
+                    nodes[check.x, check.y].walkable = map.TileStandable(check);
                     if (!nodes[check.x, check.y].walkable) continue;
 
                     if(closedList.Contains(nodes[check.x, check.y])) continue;

@@ -31,7 +31,14 @@ public class TileHandler : Interacable
         mc.convex = true;
 
         transform.tag = "Tile";
+        GameManager.instance.OnResearch -= UpdateUI;
         GameManager.instance.OnResearch += UpdateUI;
+    }
+
+    private void OnDestroy()
+    {
+        GameManager.instance.OnStartTurn -= StartTurn;
+        GameManager.instance.OnResearch -= UpdateUI;
     }
 
     #region Spawn/Despawn UI
@@ -205,7 +212,7 @@ public class TileHandler : Interacable
 
     private void ShowMidificationOptions()
     {
-        if (village != null)
+        if (village != null && village.player == GameManager.instance.currentPlayer)
         {
             for (int i = 0; i < tileInfo.modifications.Length; i++)
             {

@@ -89,6 +89,7 @@ namespace UnityEngine.EventSystems
 
         // The host presses UI buttons directly, so the pointer is never over UI when it reaches the map.
         public bool IsPointerOverGameObject() => false;
+        public bool IsPointerOverGameObject(int pointerId) => false;
     }
 }
 

@@ -45,6 +45,11 @@ public class JobTests
                 }
             }
         }
+
+        Game.map.Build();
+        Run("wait 0.1");
+        Assert.Equal(144, Game.map.tilesParent.childCount);
+        foreach (TileHandler t in Game.map.tiles) Assert.True(t != null && Game.map.getBiom(t) != null);
     }
 
     [Fact]

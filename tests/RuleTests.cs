@@ -58,6 +58,9 @@ public class RuleTests
         Assert.Equal(Mathf.Sqrt(2), finder.totalCost(finder.FindPath(V(0, 1), V(1, 2))), 4);
         Assert.Null(finder.FindPath(V(2, 1), V(0, 0)));
         Assert.Null(finder.FindPath(V(0, 0), V(2, 1)));
+
+        Assert.NotNull(new Pathfinder(Map("...#...", "...#...", "...#...", "...#...", ".......")).FindPath(V(0, 0), V(6, 0)));
+        Assert.Null(new Pathfinder(Map("###..", "#.#..", "###..")).FindPath(V(1, 1), V(4, 0)));
     }
 
     [Fact]
