@@ -250,12 +250,12 @@ public class MapController : MonoBehaviour
 
     public TileHandler GetTileHandler(Vector2Int pos)
     {
-        return tiles[pos.x, pos.y].GetComponent<TileHandler>();
+        return tiles[pos.x, pos.y];
     }
 
     public Biom getBiom(Vector2Int pos)
     {
-        Tile tile = tiles[pos.x, pos.y].GetComponent<TileHandler>().tileInfo;
+        Tile tile = tiles[pos.x, pos.y].tileInfo;
         return getBiom(tile);
     }
 
@@ -426,14 +426,14 @@ public class MapController : MonoBehaviour
 
     public TileHandler SwitchTile(Tile newTile, Vector2Int pos)
     {
-        TileHandler tileHandler = tiles[pos.x, pos.y].GetComponent<TileHandler>();
+        TileHandler tileHandler = tiles[pos.x, pos.y];
         tileHandler.SwitchTile(newTile, 0);
         return tileHandler;
     }
 
     public TileHandler SpawnVillage(Village village, Vector2Int pos)
     {
-        TileHandler tileHandler = tiles[pos.x, pos.y].GetComponent<TileHandler>();
+        TileHandler tileHandler = tiles[pos.x, pos.y];
 
         if (tileHandler.village != null)
             return null;
@@ -472,7 +472,7 @@ public class MapController : MonoBehaviour
 
         if (tile.randomRotation)
         {
-            go.transform.eulerAngles = new Vector3(go.transform.eulerAngles.x, (float)(Random.Range(0, 4) * 90), go.transform.eulerAngles.z);
+            go.transform.eulerAngles = new Vector3(go.transform.eulerAngles.x, Random.Range(0, 4) * 90, go.transform.eulerAngles.z);
         }
         next[pos.x, pos.y] = t;
         currentTiles++;

@@ -158,7 +158,7 @@ public abstract class Unit : Interacable
     public void UpdateMoveablePos()
     {
         int moveableTilesRange = stats.fpt;
-        MapController map = GameManager.instance.map.GetComponent<MapController>();
+        MapController map = GameManager.instance.map;
 
         for (int x = -moveableTilesRange; x <= moveableTilesRange; x++)
         {
