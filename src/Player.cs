@@ -43,8 +43,7 @@ public class Player : MonoBehaviour
 
         CloudParent = gameObject.transform.Find("CloudParent");
 
-        Vector2Int mapSize = GameManager.instance.map.size;
-        clouds = new CloudController[mapSize.x, mapSize.y];
+        clouds = new CloudController[size.x, size.y];
         for (int x = 0; x < size.x; x++)
         {
             for (int z = 0; z < size.y; z++)
