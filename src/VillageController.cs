@@ -103,12 +103,12 @@ public class VillageController : Interacable
         #region GetTiles
         TileHandler[,] tileList = GameManager.instance.map.tiles;
 
-        int xTileCount = tileList.GetUpperBound(0);
-        int zTileCount = tileList.GetUpperBound(1);
+        int xUpperBound = tileList.GetUpperBound(0);
+        int zUpperBound = tileList.GetUpperBound(1);
 
-        for (int x = tileList.GetLowerBound(0); x <= xTileCount; x++)
+        for (int x = tileList.GetLowerBound(0); x <= xUpperBound; x++)
         {
-            for (int z = tileList.GetLowerBound(1); z <= zTileCount; z++)
+            for (int z = tileList.GetLowerBound(1); z <= zUpperBound; z++)
             {
                 TileHandler t = tileList[x,z];
                 Vector2Int p = GameManager.instance.ToVector2Int(t.transform.position);
